@@ -1,0 +1,13 @@
+namespace Clients.SailPlay.Enums
+{
+    public enum ResponceStatus
+    {
+        ok,
+        error
+    }
+
+    public enum RegistrationType
+    {
+        Auto
+    }
+}

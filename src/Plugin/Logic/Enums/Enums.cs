@@ -1,0 +1,16 @@
+namespace Plugin.App.Enums
+{
+    public enum CheckInType
+    {
+        Phone,
+        Card
+    }
+
+    public enum PromocodeStatus
+    {
+        Success,
+        NotFound,
+        NotAvailable,
+        Error
+    }
+}
