@@ -25,9 +25,7 @@ namespace SailPlay
             while (_listener.IsListening)
             {
                 var context = await _listener.GetContextAsync();
-                var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Answer(context.Request.Url.AbsolutePath, context.Request.QueryString)));
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                context.Response.Close(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(Answer(context.Request.Url.AbsolutePath, context.Request.QueryString))), true);
             }
         }
 

@@ -84,7 +84,12 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
-        public void PlainBarcodeIsNotHandled() => Assert.False(_front.Scan("4600000000001", _order));
+        public void PlainBarcodeIsNotHandled()
+        {
+            Assert.False(_front.Scan("4600000000001", _order));
+            Assert.False(_front.Scan("oneprice:{", _order));
+            Assert.Equal("Отсканирован некорректный qr-код", Assert.Single(_front.Messages));
+        }
 
         private string Data(params string[] keys) => string.Join(" ", Array.ConvertAll(keys, key => _order.ExternalData["SailPlay." + key]));
 

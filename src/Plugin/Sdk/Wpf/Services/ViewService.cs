@@ -15,8 +15,8 @@ namespace Plugin.Sdk.Wpf.Services
         public void ShowOrNavigateToLoyalty(IScreen screen, IOrder order, IViewManager viewManager, IOperationService operationService, WindowOptions options)
         {
             screen ??= this;
-            var navigate = options.OpenKind == OpenKind.WithoutActionChoice ? screen.Router.NavigateAndReset : screen.Router.Navigate;
-            navigate.Execute(new LoyaltyViewModel(screen, order)).Subscribe();
+            (options.OpenKind == OpenKind.WithoutActionChoice ? screen.Router.NavigateAndReset : screen.Router.Navigate)
+                .Execute(new LoyaltyViewModel(screen, order)).Subscribe();
             logger.Information("Открыто окно лояльности для заказа №{Number}", order.Number);
         }
     }
