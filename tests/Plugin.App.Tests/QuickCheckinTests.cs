@@ -76,9 +76,10 @@ namespace Plugin.App.Tests
         [Fact]
         public void LoyaltyCheckInAnswersIikoClientByQrAndByPhone()
         {
-            var client = CheckIn("oneprice:{'guestInfo':{'phoneNumber':'+7 911 000-00-01'}}");
+            var client = CheckIn(GuestQr);
             Assert.Equal(36 + 2, client.Length);
-            Assert.Equal(client, CheckIn("+7 911 000-00-01"));
+            Assert.Equal(client, CheckIn(GuestQr));
+            Assert.Equal(client, CheckIn("+7 999 123-45-67"));
             Assert.Equal("null", CheckIn("+7 911 000-00-02"));
             Assert.Equal("False", Data("CheckInByHand"));
         }

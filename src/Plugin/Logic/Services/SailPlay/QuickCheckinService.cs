@@ -128,6 +128,7 @@ namespace Plugin.App.Services.SailPlay
                     }
 
                     string name = "Клиент SailPlay";
+                    client = _operationService.TryGetClientByPhone(quickCheckin.GuestInfo.PhoneNumber, _credentials);
                     if (client is null)
                     {
                         client = _operationService.CreateClient(Guid.NewGuid(), name,
