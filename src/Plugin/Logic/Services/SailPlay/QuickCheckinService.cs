@@ -127,18 +127,17 @@ namespace Plugin.App.Services.SailPlay
                         return null;
                     }
 
-                    string name = "Клиент SailPlay";
                     client = _operationService.TryGetClientByPhone(quickCheckin.GuestInfo.PhoneNumber, _credentials);
                     if (client is null)
                     {
-                        client = _operationService.CreateClient(Guid.NewGuid(), name,
+                        client = _operationService.CreateClient(Guid.NewGuid(), "Клиент SailPlay",
                             new List<PhoneDto>
                             {
                                 new PhoneDto {IsMain = true, PhoneValue = quickCheckin.GuestInfo.PhoneNumber}
                             },
                             null, DateTime.Now, _credentials);
 
-                        _logger.Debug($"Клиент не был найден в iiko, был создан новый клиент {{@Client}} по данным: телефон:{{Phone}}", client, quickCheckin.GuestInfo.PhoneNumber);
+                        _logger.Debug("Клиент не был найден в iiko, был создан новый клиент {@Client} по данным: телефон:{Phone}", client, quickCheckin.GuestInfo.PhoneNumber);
                     }
                 }
 
