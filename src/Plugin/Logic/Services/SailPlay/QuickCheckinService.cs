@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Clients.SailPlay.Enums;
 using Newtonsoft.Json;
 using Plugin.App.Enums;
@@ -173,7 +172,7 @@ namespace Plugin.App.Services.SailPlay
             {
                 if (scanValue.StartsWith("oneprice:"))
                 {
-                    scanValue = scanValue.Remove(0,"oneprice:".Count());
+                    scanValue = scanValue.Remove(0,"oneprice:".Length);
                 }
 
                 _logger.Information("[QC] OnePrice QR scanned: {@QR}", scanValue);
