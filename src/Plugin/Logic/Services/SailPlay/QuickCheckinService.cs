@@ -107,19 +107,19 @@ namespace Plugin.App.Services.SailPlay
                 , true
             );
 
-        private Guid? TryHandleQuickCheckin((ExternalCheckinOperationRequest, string, int, Guid) tuple)
+        private Guid? TryHandleQuickCheckin((ExternalCheckinOperationRequest request, string, int, Guid) tuple)
         {
             try
             {
-                if (tuple.Item1 == null || string.IsNullOrWhiteSpace(tuple.Item1.LoyaltyValue))
+                if (tuple.request == null || string.IsNullOrWhiteSpace(tuple.request.LoyaltyValue))
                 {
                     return null;
                 }
 
                 IClient? client = null;
-                if (_validateService.QuickCheckin(tuple.Item1.LoyaltyValue))
+                if (_validateService.QuickCheckin(tuple.request.LoyaltyValue))
                 {
-                    var quickCheckin = ConvertFromBarcode(tuple.Item1.LoyaltyValue);
+                    var quickCheckin = ConvertFromBarcode(tuple.request.LoyaltyValue);
 
                     if (string.IsNullOrEmpty(quickCheckin?.GuestInfo?.PhoneNumber))
                     {
@@ -142,12 +142,12 @@ namespace Plugin.App.Services.SailPlay
 
                 else
                 {
-                    client = _operationService.TryGetClientByPhone(tuple.Item1.LoyaltyValue, _credentials);
+                    client = _operationService.TryGetClientByPhone(tuple.request.LoyaltyValue, _credentials);
                 }
 
                 if (client is not null)
                 {
-                    _operationService.TryGetOrderById(tuple.Item1.OrderId).SetCheckInByHand(false, _externalDataService, _logger);
+                    _operationService.TryGetOrderById(tuple.request.OrderId).SetCheckInByHand(false, _externalDataService, _logger);
                     return client.Id;
                 }
 
@@ -155,7 +155,7 @@ namespace Plugin.App.Services.SailPlay
             }
             catch (Exception e)
             {
-                _logger.Error(e, "Ошибка при чекине {@Request}", tuple.Item1);
+                _logger.Error(e, "Ошибка при чекине {@Request}", tuple.request);
                 return null;
             }
         }
